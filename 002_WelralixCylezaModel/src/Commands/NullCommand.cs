@@ -1,0 +1,13 @@
+namespace Welralix.Cyleza.Model.Commands
+{
+	public class NullCommand : Command
+	{
+		public override void Undo()
+		{
+		}
+
+		public override void Redo()
+		{
+		}
+	}
+}
