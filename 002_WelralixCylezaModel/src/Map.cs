@@ -17,7 +17,6 @@ using System.IO;
 using Welralix.Cyleza.Model.Commands;
 using Welralix.Cyleza.Model.Parameters;
 using Welralix.Cyleza.Model.Styles;
-using Welralix.Cyleza.Model.Utils;
 using Welralix.Cyleza.Model.Properties;
 using System.Text;
 using System.Xml;
@@ -456,9 +455,9 @@ namespace Welralix.Cyleza.Model
         void Nodes_ColumnChanged(object sender, DataColumnChangeEventArgs e)
         {
             // A change to the raw Style or ParamList column resets the row's NodeStyle or
-            // NodeParamsList value through its Set...Null method.
+            // NodeParamList value through its Set...Null method.
             if (e.Column == map.Nodes.StyleColumn) ((MapData.NodesRow)e.Row).SetNodeStyleNull();
-            else if (e.Column == map.Nodes.ParamListColumn) ((MapData.NodesRow)e.Row).SetNodeParamsListNull();
+            else if (e.Column == map.Nodes.ParamListColumn) ((MapData.NodesRow)e.Row).SetNodeParamListNull();
             // Only rows already in the table are recorded, so a row still being built does not
             // show up in the change event. Each id is recorded once per transaction.
             if (((MapData.NodesRow)e.Row).IsInTable)
@@ -1617,7 +1616,7 @@ namespace Welralix.Cyleza.Model
         /// </summary>
         Map(bool initVariables)
         {
-            map = new MapData();
+            map = new MapData(this);
             mapGUID = Guid.NewGuid().ToString();
             tempPath = Path.GetTempPath() + mapGUID + "/";
             mapDoc = tempPath + "Map.xml";

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Xml.Serialization;
 using System.IO;
@@ -7,8 +8,8 @@ namespace Welralix.Cyleza.UpdateManager
 {
     class Common
     {
-        public static readonly string FtpRoot = "ftp://203.0.113.10/updates/";
-        public static readonly string HttpRoot = "http://updates.example/updates/";
+        public static readonly string FtpRoot = Environment.GetEnvironmentVariable("CYLEZA_FTP_ROOT") ?? "ftp://203.0.113.10/updates/";
+        public static readonly string HttpRoot = Environment.GetEnvironmentVariable("CYLEZA_HTTP_ROOT") ?? "http://updates.example/updates/";
         public static readonly string UpdatesXML = "updates.xml";
         public static NetworkCredential Credential = new NetworkCredential("<ftp-user>", "<ftp-password>");
         internal static XmlSerializer updateXmlSer = new XmlSerializer(typeof(Update));

@@ -25,7 +25,7 @@ namespace Welralix.Cyleza.UpdateManager
             // Записываем xml-файл
             XmlDocument updatesXml = new XmlDocument();
             Stream inpStream = HttpDownloadManager.DownloadFile(Common.HttpRoot + Common.UpdatesXML);
-            if (inpStream != null) updatesXml.Load(inpStream);
+            if (inpStream != null) using (inpStream) updatesXml.Load(inpStream);
             else return false;
             updatesXml.DocumentElement.InnerXml += GetUpdateOuterXml(newUpdate);
             MemoryStream outputStream = new MemoryStream();

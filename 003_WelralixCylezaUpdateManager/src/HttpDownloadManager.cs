@@ -29,7 +29,7 @@ namespace Welralix.Cyleza.UpdateManager
 
             // Пытаемся скачать updates.xml
             Stream inpStream = DownloadFile(Common.HttpRoot + Common.UpdatesXML);
-            if (inpStream != null) newUpdates.Load(inpStream);
+            if (inpStream != null) using (inpStream) newUpdates.Load(inpStream);
             else return false;
 
             string currentUpdatesFullPath = updatesDir + "\\" + Common.UpdatesXML;
@@ -86,12 +86,12 @@ namespace Welralix.Cyleza.UpdateManager
             }
 
             foreach (KeyValuePair<string, string> file in filesToDownload) {
-                string fileFullPath = directory + "\\" + file.Key;
+                string fileFullPath = Path.Combine(directory, file.Key);
                 if (!IsInsideDirectory(directory, fileFullPath)) return false;
                 using (FileStream fileToCreate = File.Open(fileFullPath, FileMode.OpenOrCreate, FileAccess.Write)) {
                     Stream loadedFile;
                     long length = DownloadFile(Common.HttpRoot + file.Value, out loadedFile);
-                    if (loadedFile != null) Common.CopyStream(loadedFile, fileToCreate);
+                    if (loadedFile != null) using (loadedFile) Common.CopyStream(loadedFile, fileToCreate);
                     else return false;
                     if (fileToCreate.Length != length) return false;
                 }
