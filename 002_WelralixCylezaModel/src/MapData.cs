@@ -78,13 +78,13 @@ namespace Welralix.Cyleza.Model
             }
 
             public DataColumn IdColumn { get; private set; }
-            public DataColumn NameColumn { get; private set; }
-            public DataColumn NoteColumn { get; private set; }
-            public DataColumn BodyTypeColumn { get; private set; }
-            public DataColumn BodySizeColumn { get; private set; }
-            public DataColumn SpaceColumn { get; private set; }
+            internal DataColumn NameColumn { get; private set; }
+            internal DataColumn NoteColumn { get; private set; }
+            internal DataColumn BodyTypeColumn { get; private set; }
+            internal DataColumn BodySizeColumn { get; private set; }
+            internal DataColumn SpaceColumn { get; private set; }
             public DataColumn StyleColumn { get; private set; }
-            public DataColumn TypeColumn { get; private set; }
+            internal DataColumn TypeColumn { get; private set; }
             public DataColumn ParamListColumn { get; private set; }
 
             public NodesRow FindById(string id)
@@ -140,10 +140,10 @@ namespace Welralix.Cyleza.Model
                 PrimaryKey = new[] { IdColumn };
             }
 
-            public DataColumn IdColumn { get; private set; }
-            public DataColumn FromColumn { get; private set; }
+            internal DataColumn IdColumn { get; private set; }
+            internal DataColumn FromColumn { get; private set; }
             public DataColumn ToColumn { get; private set; }
-            public DataColumn TypeColumn { get; private set; }
+            internal DataColumn TypeColumn { get; private set; }
 
             public LinksRow FindById(string id)
             {

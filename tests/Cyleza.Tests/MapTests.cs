@@ -325,10 +325,12 @@ namespace Cyleza.Tests
         {
             MapData.NodesRow a = map.AddNode("Alpha"), b = map.AddNode("Beta");
             map.AddBookmark(new Selection(a.Id, b.Id));
-            MapData.NodesRow bookmark = map.GetNodeByName("Alpha, Beta");
+            // The name follows the selection's order, which is that of the ids.
+            MapData.NodesRow bookmark = map.GetResultSetByFilter(Filter.GetTypeFilter(new FilterItem(Map.BookmarkTypeId))).Nodes.Single();
+            Assert.Equal(string.Compare(a.Id, b.Id) < 0 ? "Alpha, Beta" : "Beta, Alpha", bookmark.Name);
             Assert.Equal(new Selection(a.Id, b.Id), map.GetBookmarkSelection(bookmark.Id));
             map.ChangeNodeName(b.Id, "Gamma");
-            Assert.Equal("Alpha, Gamma", bookmark.Name);
+            Assert.Equal(string.Compare(a.Id, b.Id) < 0 ? "Alpha, Gamma" : "Gamma, Alpha", bookmark.Name);
             Assert.Empty(map.GetBookmarkSelection(a.Id));
         }
 

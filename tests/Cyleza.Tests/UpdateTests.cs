@@ -136,19 +136,25 @@ namespace Cyleza.Tests
         [Fact]
         public void UpdaterWaitsForTheAppInstallsAndRestartsIt()
         {
-            Publish("4.1", "a.txt");
             string args = Path.Combine(work, "args.txt");
             File.WriteAllText(Path.Combine(work, "Cyleza.exe"), "#!/bin/sh\necho \"$@\" > \"" + args + "\"\n");
             Process.Start("chmod", "+x Cyleza.exe").WaitForExit();
-            Process app = Process.Start("sleep", "2");
+            Process app = Process.Start("sleep", "60");
+            Assert.True(StartUpdater(app.Id).WaitForExit(30000));
+            Assert.False(app.HasExited);
 
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + TestFiles.FromTests("Updater.exe") + "\" " + app.Id) { UseShellExecute = false, WorkingDirectory = work };
-            Process updater = Process.Start(start);
-            Assert.True(updater.WaitForExit(30000));
+            Publish("4.1", "a.txt");
+            // Under Mono, CloseMainWindow ends a process that has no window.
+            Assert.True(StartUpdater(app.Id).WaitForExit(30000));
             Assert.True(app.HasExited);
             Assert.Equal("4.1 a.txt", File.ReadAllText(Path.Combine(work, "a.txt")));
             for (int i = 0; i < 50 && !File.Exists(args); i++) Thread.Sleep(100);
             Assert.Equal("r True", File.ReadAllText(args).Trim());
+        }
+
+        private Process StartUpdater(int appId)
+        {
+            return Process.Start(new ProcessStartInfo("mono", "\"" + TestFiles.FromTests("Updater.exe") + "\" " + appId) { UseShellExecute = false, WorkingDirectory = work });
         }
     }
 }
