@@ -23,16 +23,6 @@ namespace Cyleza.Tests
             return nodes.Where(n => !Map.SystemSpacesIds.Contains(n.Space)).Select(n => n.Name).OrderBy(n => n).ToArray();
         }
 
-        private string[] Neighbours(string id)
-        {
-            return Names(map.GetResultSetByFilter(Filter.GetSelectionFilter(new Selection(id))).Nodes);
-        }
-
-        private static string Cloud(Map map, MapData.NodesRow node)
-        {
-            return map.GetNodeById(node.Space).Name;
-        }
-
         private static MemoryStream Bytes(string text)
         {
             return new MemoryStream(Encoding.UTF8.GetBytes(text));
@@ -72,7 +62,7 @@ namespace Cyleza.Tests
             Map opened = MapManager.OpenMap(file);
             MapData.NodesRow idea2 = opened.GetNodeById(idea.Id);
             Assert.Equal("a note", idea2.Note);
-            Assert.Equal("Work", Cloud(opened, idea2));
+            Assert.Equal("Work", idea2.SpaceName);
             Assert.Equal("#FF112233", idea2.NodeStyle.FillColor);
             Assert.Equal(12.5, idea2.NodeParamList.Single().Value);
             MapData.LinksRow link = idea2.GetLinksRowsByFromLinks().Single();
@@ -98,8 +88,8 @@ namespace Cyleza.Tests
             Assert.Equal(new[] { alpha.Id, image.Id }, mm.GetNodeById(Map.MainNodeId).GetLinksRowsByFromLinks().Select(l => l.To).OrderBy(i => i == image.Id));
             Assert.Equal(child.Id, alpha.GetLinksRowsByFromLinks().Single(l => l.To != image.Id).To);
             Assert.Equal(alpha.Id, image.GetLinksRowsByToLinks().Single(l => l.From != Map.MainNodeId).From);
-            Assert.Equal("Alpha", Cloud(mm, alpha));
-            Assert.Equal("Alpha", Cloud(mm, child));
+            Assert.Equal("Alpha", alpha.SpaceName);
+            Assert.Equal("Alpha", child.SpaceName);
             Assert.Equal("#FFFF0000", alpha.NodeStyle.TextColor);
             Assert.Equal("#FF00FF00", alpha.NodeStyle.FillColor);
             Assert.Equal("#FF00FF00", child.NodeStyle.FillColor);
@@ -310,7 +300,7 @@ namespace Cyleza.Tests
             MapData.NodesRow a2 = other.GetNodeById(pasted.Single(id => other.GetNodeById(id).Name == "A"));
             Assert.DoesNotContain(a.Id, pasted);
             Assert.Equal(2, pasted.Count);
-            Assert.Equal("Cloud", Cloud(other, a2));
+            Assert.Equal("Cloud", a2.SpaceName);
             Assert.Equal("Kind", a2.TypeNode.Name);
             Assert.Equal("file", other.GetNodeResource(a2.Id));
             MapData.LinksRow link = a2.GetLinksRowsByFromLinks().Single(l => l.Type != Map.HasIconLinkTypeId);
@@ -360,7 +350,7 @@ namespace Cyleza.Tests
             MapData.NodesRow node = map.AddNode("A");
             node.Space = "Old space";
             OldVersionsConverter.Convert(map);
-            Assert.Equal("Old space", Cloud(map, node));
+            Assert.Equal("Old space", node.SpaceName);
             Assert.Equal("0.1.8", map.Version);
         }
     }
