@@ -108,8 +108,8 @@ namespace Cyleza.Tests
     <ap:Topic OId=""d""><ap:Text PlainText=""Design""/></ap:Topic>
     <ap:Topic OId=""b""><ap:Text PlainText=""Build""/><ap:SubTopics><ap:Topic OId=""t""><ap:Text PlainText=""Test""/></ap:Topic></ap:SubTopics></ap:Topic>
   </ap:SubTopics></ap:Topic></ap:OneTopic>
-  <ap:Relationships><ap:Relationship><ap:ConnectionGroup Index=""0""><ap:Connection OIdRef=""d""/></ap:ConnectionGroup>
-    <ap:ConnectionGroup Index=""1""><ap:Connection OIdRef=""t""/></ap:ConnectionGroup></ap:Relationship></ap:Relationships></ap:Map>");
+  <ap:Relationships><ap:Relationship><ap:ConnectionGroup Index=""0""><ap:Connection><ap:ObjectReference OIdRef=""d""/></ap:Connection></ap:ConnectionGroup>
+    <ap:ConnectionGroup Index=""1""><ap:Connection><ap:ObjectReference OIdRef=""t""/></ap:Connection></ap:ConnectionGroup></ap:Relationship></ap:Relationships></ap:Map>");
 
             Map mm = MapManager.OpenMap(file);
             Assert.Equal("Plan", mm.GetName());

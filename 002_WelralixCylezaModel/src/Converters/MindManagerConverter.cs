@@ -26,7 +26,7 @@ namespace Welralix.Cyleza.Model.Converters
 			ParseTopic(xml.SelectSingleNode("/ap:Map/ap:OneTopic/ap:Topic", ns), null);
 			foreach (XmlNode relationship in xml.SelectNodes("//ap:Relationships/ap:Relationship", ns))
 			{
-				XmlNodeList ends = relationship.SelectNodes("ap:ConnectionGroup/ap:Connection/@OIdRef", ns);
+				XmlNodeList ends = relationship.SelectNodes("ap:ConnectionGroup/ap:Connection/ap:ObjectReference/@OIdRef", ns);
 				if (ends.Count == 2 && ids.ContainsKey(ends[0].Value) && ids.ContainsKey(ends[1].Value))
 					map.AddLink(ids[ends[0].Value], ids[ends[1].Value]);
 			}
