@@ -88,7 +88,7 @@ namespace Welralix.Cyleza.UpdateManager
             foreach (KeyValuePair<string, string> file in filesToDownload) {
                 string fileFullPath = Path.Combine(directory, file.Key);
                 if (!IsInsideDirectory(directory, fileFullPath)) return false;
-                using (FileStream fileToCreate = File.Open(fileFullPath, FileMode.OpenOrCreate, FileAccess.Write)) {
+                using (FileStream fileToCreate = File.Open(fileFullPath, FileMode.Create, FileAccess.Write)) {
                     Stream loadedFile;
                     long length = DownloadFile(Common.HttpRoot + file.Value, out loadedFile);
                     if (loadedFile != null) using (loadedFile) Common.CopyStream(loadedFile, fileToCreate);

@@ -108,6 +108,11 @@ namespace Cyleza.Tests
             Assert.True(HttpDownloadManager.CheckUpdates(updates));
             Assert.False(File.Exists(Path.Combine(updates, "a.txt")));
 
+            // A later update's b.txt, shorter than the one already downloaded, replaces it whole.
+            Publish("2", "b.txt");
+            Assert.True(HttpDownloadManager.CheckUpdates(updates));
+            Assert.Equal("2 b.txt", File.ReadAllText(Path.Combine(updates, "b.txt")));
+
             File.Delete(server.ServerXml);
             Assert.False(HttpDownloadManager.CheckUpdates(updates));
         }
