@@ -11,9 +11,11 @@ namespace Welralix.Cyleza.Model.Converters
 	{
 		private Map map = new Map();
 		private System.Collections.Generic.Dictionary<string, string> ids = new System.Collections.Generic.Dictionary<string,string>();
+		private Uri mapUri;
 
 		public Map Convert(string path)
 		{
+			mapUri = new Uri(Path.GetFullPath(path));
 			XmlDocument xml = new XmlDocument();
 			xml.Load(path);
 			ParseNode(xml);
@@ -79,7 +81,7 @@ namespace Welralix.Cyleza.Model.Converters
 			if (!string.IsNullOrEmpty(imagePath)) mapNode.Note = mapNode.Note + "Image path: " + imagePath;
 		}
 
-		private static string ProcessNodeText(ref string nodeText)
+		private string ProcessNodeText(ref string nodeText)
 		{
 			XmlDocument xml = new XmlDocument();
 			try
@@ -94,12 +96,13 @@ namespace Welralix.Cyleza.Model.Converters
 					//if we don't have any nodetext, replace it with the imagepath
 					if (string.IsNullOrEmpty(nodeText.Trim())) nodeText = Path.GetFileName(imagePath);
 					if (imagePath.StartsWith("http") || imagePath.StartsWith("ftp")) return imagePath;
-					string path = imagePath.Substring(imagePath.IndexOf(Path.VolumeSeparatorChar) + 1);
+					//a relative path or URL is relative to the mind map file
+					string path = imagePath;
 					try
 					{
-						path = Path.GetFullPath(path);
+						path = new Uri(mapUri, path).LocalPath;
 					}
-					catch (NotSupportedException)
+					catch (UriFormatException)
 					{
 						path = string.Empty;
 					}
@@ -137,7 +140,7 @@ namespace Welralix.Cyleza.Model.Converters
 				//delete all quoted strings
 				string[] quotedStrings = tagName.Split('"');
 				for (int j = 1; j < quotedStrings.Length; j += 2)
-					tagName = tagName.Replace(quotedStrings[j], "");
+					if (quotedStrings[j].Length > 0) tagName = tagName.Replace(quotedStrings[j], "");
 
 				//delete all attributes without a value
 				string[] attributes = tagName.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -191,9 +194,8 @@ namespace Welralix.Cyleza.Model.Converters
 			{
 				if (File.Exists(imagePath))
 				{
-					FileStream stream = File.OpenRead(imagePath);
-					map.SetNodeResource(mapNode.Id, stream, Path.GetExtension(imagePath));
-					stream.Close();
+					using (FileStream stream = File.OpenRead(imagePath))
+						map.SetNodeResource(mapNode.Id, stream, Path.GetExtension(imagePath));
 				}
 			}
 		}
