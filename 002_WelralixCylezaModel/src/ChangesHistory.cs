@@ -75,6 +75,9 @@ namespace Welralix.Cyleza.Model
 
         public Selection Forward()
         {
+            if (steps.Count == 0)
+                return new Selection();
+
             // On the last step the cursor stays put, so that step's end selection is returned
             // again.
             if (currentIndex < steps.Count - 1)

@@ -249,7 +249,7 @@ namespace Welralix.Cyleza.Model
 
         public bool IsChanged
         {
-            // True after any Commit until the next Save.
+            // True after any Commit, Undo or Redo until the next Save.
             get { return isChanged; }
         }
 
@@ -329,6 +329,7 @@ namespace Welralix.Cyleza.Model
         public Selection Undo()
         {
             changedNodes.Clear();
+            if (CanUndo()) isChanged = true;
             commandsManager.Undo();
             OnDataChanged();
             return changesHistory.Back();
@@ -337,6 +338,7 @@ namespace Welralix.Cyleza.Model
         public Selection Redo()
         {
             changedNodes.Clear();
+            if (CanRedo()) isChanged = true;
             // Unlike Undo, the history is moved forward before the event, so CurrentChange is read
             // after Forward.
             commandsManager.Redo();
@@ -652,12 +654,16 @@ namespace Welralix.Cyleza.Model
                 MapData.NodesRow node = map.Nodes.FindById(id);
                 if (node == null) return;
 
-                // Removing a cloud moves all of its member nodes to "No cloud". Removing a node
-                // type resets every node of that type to "No type".
+                // Removing a cloud moves all of its member nodes to "No cloud", each made unique
+                // there as ChangeNodeSpace does. Removing a node type resets every node of that
+                // type to "No type".
                 if (node.Space == SpacesSpaceId)
                 {
                     foreach (MapData.NodesRow assocRow in (MapData.NodesRow[])map.Nodes.Select("Space='" + id + "'"))
+                    {
+                        assocRow.Name = GetUniqueNodeName(assocRow.Name, EmptySpaceId);
                         assocRow.Space = EmptySpaceId;
+                    }
 
                 }
                 else if (node.Space == NodeTypeSpaceId)
@@ -844,8 +850,8 @@ namespace Welralix.Cyleza.Model
 
             string oldName = nodeRow.Name;
             // A clash in the same cloud adds a number: renaming to "Idea" when "Idea" exists gives
-            // "Idea 2". The caller should use the returned name.
-            nodeRow.Name = GetUniqueNodeName(newName, nodeRow.Space);
+            // "Idea 2". The caller should use the returned name. The node's own name is no clash.
+            nodeRow.Name = newName == oldName ? newName : GetUniqueNodeName(newName, nodeRow.Space);
 
             // Обновление закладок
             foreach (MapData.LinksRow linksRow in nodeRow.GetLinksRowsByToLinks())

@@ -94,7 +94,7 @@ namespace Welralix.Cyleza.Model
 
 			foreach (string id in toRemove) ids.Remove(id);
 
-			if (toRemove.Contains(Last) && ids.Count > 0) last = ids[ids.Count - 1];
+			if (toRemove.Contains(Last)) last = ids.Count > 0 ? ids[ids.Count - 1] : null;
 		}
 
 		public override string ToString()
@@ -110,7 +110,7 @@ namespace Welralix.Cyleza.Model
 			if (arrayString == null) return new Selection();
 			arrayString = arrayString.TrimStart('{');
 			arrayString = arrayString.TrimEnd('}');
-			return new Selection(arrayString.Split(new char[] { ',', ' ' }));
+			return new Selection(arrayString.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		public Selection Clone()

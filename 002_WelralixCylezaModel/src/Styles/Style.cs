@@ -107,7 +107,7 @@ namespace Welralix.Cyleza.Model.Styles
                 }
             }
             else 
-            if (str.IndexOf('[') != 0 && str.IndexOf(']') != 0)
+            if (str.IndexOf('[') != -1 && str.IndexOf(']') != -1)
             {
                 str = str.Substring(str.IndexOf('[') + 1, str.IndexOf(']') - str.IndexOf('[') - 1);
                 var arr = str.Split(new char[] { ',', ' ', '=' }, StringSplitOptions.RemoveEmptyEntries);
