@@ -76,11 +76,13 @@ namespace Cyleza.Tests
         [Fact]
         public void FreeMindFileOpens()
         {
-            string file = Path.Combine(TestFiles.NewFolder(), "f.mm");
+            string folder = TestFiles.NewFolder(), file = Path.Combine(folder, "f.mm");
+            Directory.CreateDirectory(Path.Combine(folder, "pics"));
+            File.WriteAllText(Path.Combine(folder, "pics", "x.png"), "png");
             File.WriteAllText(file, @"<map version=""0.9.0""><node ID=""r"" TEXT=""Root"">
   <node ID=""a"" TEXT=""Alpha"" COLOR=""#ff0000"" BACKGROUND_COLOR=""#00ff00""><cloud/>
     <node ID=""a1"" TEXT=""Alpha child""/><arrowlink DESTINATION=""b""/></node>
-  <node ID=""b"" TEXT=""&lt;html&gt;&lt;img src=&quot;pics/x.png&quot;&gt;&lt;/html&gt;""/>
+  <node ID=""b"" TEXT=""&lt;html&gt;&lt;font face=&quot;&quot;&gt;&lt;img src=&quot;pics/x.png&quot;&gt;&lt;/font&gt;&lt;/html&gt;""/>
 </node></map>");
             Map mm = MapManager.OpenMap(file);
             Assert.Equal("Root", mm.GetName());
@@ -93,8 +95,8 @@ namespace Cyleza.Tests
             Assert.Equal("#FFFF0000", alpha.NodeStyle.TextColor);
             Assert.Equal("#FF00FF00", alpha.NodeStyle.FillColor);
             Assert.Equal("#FF00FF00", child.NodeStyle.FillColor);
-            Assert.StartsWith("Image path: ", image.Note);
-            Assert.EndsWith("x.png", image.Note);
+            Assert.Equal("Image path: " + Path.Combine(folder, "pics", "x.png"), image.Note);
+            Assert.Equal("png", mm.GetNodeResource(image.Id));
         }
 
         [Fact]
@@ -129,6 +131,7 @@ namespace Cyleza.Tests
             Assert.Equal("New Node 2", map.AddNode().Name);
             MapData.NodesRow a = map.AddNode("A"), b = map.AddNode("B");
             Assert.Equal("A 2", map.ChangeNodeName(b.Id, "A"));
+            Assert.Equal("A 2", map.ChangeNodeName(b.Id, "A 2"));
             Assert.Equal("Clouds", map.ChangeNodeName(Map.SpacesSpaceId, "X"));
             map.ChangeNodeNote(a.Id, "n");
             Assert.Equal("n", a.Note);
@@ -202,6 +205,8 @@ namespace Cyleza.Tests
             List<ChangeEventArgs> events = new List<ChangeEventArgs>();
             map.DataChanged += (sender, e) => events.Add(e);
             Assert.False(map.CanUndo());
+            Assert.Empty(map.Redo());
+            Assert.False(map.IsChanged);
             Selection before = new Selection(Map.MainNodeId);
             map.Begin(before, Change.AddNode);
             MapData.NodesRow node = map.AddNode("A");
@@ -215,8 +220,10 @@ namespace Cyleza.Tests
             map.Begin(new Selection(id), Change.ChangeNode);
             map.ChangeNodeNote(id, "note");
             map.Commit(new Selection(id));
+            MapManager.SaveMap(map, Path.Combine(TestFiles.NewFolder(), "u.cyleza"));
 
             Assert.Equal(new Selection(id), map.Undo());
+            Assert.True(map.IsChanged);
             Assert.Empty(map.GetNodeById(id).Note);
             Assert.Equal(before, map.Undo());
             Assert.Null(map.GetNodeById(id));
@@ -246,6 +253,8 @@ namespace Cyleza.Tests
             history.Forward();
             Assert.Equal(new Selection("b"), history.GetCurrent());
             Assert.Equal(new[] { NavigationAction.AddJump, NavigationAction.AddJump, NavigationAction.Back, NavigationAction.Forward }, actions.ToArray());
+            Assert.Empty(Selection.FromString(new Selection().ToString()));
+            Assert.Equal(new Selection("a", "b"), Selection.FromString("{a, b}"));
         }
 
         [Fact]
