@@ -70,7 +70,7 @@ namespace Welralix.Cyleza.UpdateManager
             request.Method = WebRequestMethods.Ftp.MakeDirectory;
             request.Credentials = Common.Credential;
             try {
-                request.GetResponse();
+                request.GetResponse().Close();
                 return true;
             } catch {
                 return false;
@@ -92,7 +92,7 @@ namespace Welralix.Cyleza.UpdateManager
                 Common.CopyStream(fs, s);
             }
             try {
-                request.GetResponse();
+                request.GetResponse().Close();
                 return true;
             } catch {
                 return false;
@@ -108,8 +108,8 @@ namespace Welralix.Cyleza.UpdateManager
             request.Credentials = Common.Credential;
             request.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
             request.Method = WebRequestMethods.Ftp.GetFileSize;
-            FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-            return response.ContentLength;
+            using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+                return response.ContentLength;
         }
         #endregion
     }
