@@ -26,20 +26,20 @@ namespace Welralix.Cyleza.Model.Converters
 		private void DoLinking(XmlDocument xml)
 		{
 			XmlNodeList list = xml.SelectNodes("//arrowlink");
-			string source, target;
+			string target, source;
 			foreach (XmlNode link in list)
 			{
-				source = string.Empty;
+				target = string.Empty;
 				if (link.Attributes["DESTINATION"] != null)
 				{
-					if (ids.ContainsKey(link.Attributes["DESTINATION"].Value)) source = ids[link.Attributes["DESTINATION"].Value];
+					if (ids.ContainsKey(link.Attributes["DESTINATION"].Value)) target = ids[link.Attributes["DESTINATION"].Value];
 				}
-				target = string.Empty;
+				source = string.Empty;
 				if (link.ParentNode.Attributes["ID"] != null)
 				{
-					if (ids.ContainsKey(link.ParentNode.Attributes["ID"].Value)) target = ids[link.ParentNode.Attributes["ID"].Value];
+					if (ids.ContainsKey(link.ParentNode.Attributes["ID"].Value)) source = ids[link.ParentNode.Attributes["ID"].Value];
 				}
-				if (!string.IsNullOrEmpty(source) && !string.IsNullOrEmpty(target)) map.AddLink(target, source);
+				if (!string.IsNullOrEmpty(target) && !string.IsNullOrEmpty(source)) map.AddLink(source, target);
 			}
 		}
 
