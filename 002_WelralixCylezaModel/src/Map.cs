@@ -423,8 +423,8 @@ namespace Welralix.Cyleza.Model
         {
             Map subMap = new Map(true);
 
-            MemoryStream Stream = new MemoryStream(Resources.Icons);
-            PackageUtils.Unzip(Stream, subMap.tempPath);
+            MemoryStream stream = new MemoryStream(Resources.Icons);
+            PackageUtils.Unzip(stream, subMap.tempPath);
             subMap.map.ReadXml(subMap.mapDoc);
             subMap.iconSet = new IconSet(subMap);
             Selection selection = new Selection();
@@ -566,7 +566,7 @@ namespace Welralix.Cyleza.Model
 
         #region Nodes and Links
         #region NodesAndLinks
-            #region NodesCommom
+            #region NodesCommon
 
         private void CheckNodeTypes()
         {
@@ -659,7 +659,7 @@ namespace Welralix.Cyleza.Model
                 // type to "No type".
                 if (node.Space == SpacesSpaceId)
                 {
-                    foreach (MapData.NodesRow assocRow in (MapData.NodesRow[])map.Nodes.Select("Space='" + id + "'"))
+                    foreach (MapData.NodesRow assocRow in map.Nodes.Select("Space='" + id + "'"))
                     {
                         assocRow.Name = GetUniqueNodeName(assocRow.Name, EmptySpaceId);
                         assocRow.Space = EmptySpaceId;
@@ -668,7 +668,7 @@ namespace Welralix.Cyleza.Model
                 }
                 else if (node.Space == NodeTypeSpaceId)
                 {
-                    foreach (MapData.NodesRow assocRow in (MapData.NodesRow[])map.Nodes.Select("Type='" + id + "'"))
+                    foreach (MapData.NodesRow assocRow in map.Nodes.Select("Type='" + id + "'"))
                         assocRow.Type = EmptyNodeTypeId;
                 }
                 map.Nodes.RemoveNodesRow(node);
@@ -799,18 +799,14 @@ namespace Welralix.Cyleza.Model
         {
             if (node1 == null || node2 == null) return null;
 
-            MapData.LinksRow linkRow;
-
-            foreach (MapData.LinksRow row in node1.GetLinksRowsByFromLinks())
+            foreach (MapData.LinksRow linkRow in node1.GetLinksRowsByFromLinks())
             {
-                linkRow = row;
                 if (linkRow.To == node2.Id)
                     return linkRow;
             }
 
-            foreach (MapData.LinksRow row in node1.GetLinksRowsByToLinks())
+            foreach (MapData.LinksRow linkRow in node1.GetLinksRowsByToLinks())
             {
-                linkRow = row;
                 if (linkRow.From == node2.Id)
                     return linkRow;
             }
@@ -1204,11 +1200,11 @@ namespace Welralix.Cyleza.Model
         /// </summary>
         public String GetNodeResource(String id)
         {
-            String fileLocaion = binPath + id;
+            String fileLocation = binPath + id;
             String body = null;
-            if (File.Exists(fileLocaion))
+            if (File.Exists(fileLocation))
             {
-                using (StreamReader stream = new StreamReader(fileLocaion))
+                using (StreamReader stream = new StreamReader(fileLocation))
                 {
                     body = stream.ReadToEnd();
                 }
@@ -1222,12 +1218,12 @@ namespace Welralix.Cyleza.Model
         /// </summary>
         public System.IO.Stream GetNodeResourceStream(string id)
         {
-            String fileLocaion = binPath + id;
+            String fileLocation = binPath + id;
 
-            if (File.Exists(fileLocaion))
+            if (File.Exists(fileLocation))
             {
                 MemoryStream ms = new MemoryStream();
-                using (Stream fileStream = File.OpenRead(fileLocaion))
+                using (Stream fileStream = File.OpenRead(fileLocation))
                 {
                     PackageUtils.CopyStream(fileStream, ms);
                 }
@@ -1243,8 +1239,8 @@ namespace Welralix.Cyleza.Model
         /// </summary>
         public void RemoveNodeResource(string id)
         {
-            String fileLocaion = binPath + id;
-            File.Delete(fileLocaion);
+            String fileLocation = binPath + id;
+            File.Delete(fileLocation);
             MapData.NodesRow nodeRow = map.Nodes.FindById(id);
             nodeRow.SetBodySizeNull();
             nodeRow.SetBodyTypeNull();
@@ -1425,9 +1421,8 @@ namespace Welralix.Cyleza.Model
                     // selection's Has Icon links reach the copy.
                     foreach (MapData.LinksRow incLinksRow in iconNode.GetLinksRowsByToLinks())
                     {
-                        MapData.LinksRow sourceLinksRow = incLinksRow;
-                        if (selection.Contains(sourceLinksRow.From))
-                            mapData.Links.ImportRow(sourceLinksRow);
+                        if (selection.Contains(incLinksRow.From))
+                            mapData.Links.ImportRow(incLinksRow);
                     }
                     
                 }
@@ -1509,9 +1504,9 @@ namespace Welralix.Cyleza.Model
         {
             // The name is made unique within the node's own cloud before the row is added. The
             // row's new Id is then available to CopyDataSet.
-            string unicName = GetUniqueNodeName(name, space);
+            string uniqueName = GetUniqueNodeName(name, space);
 
-			return map.Nodes.AddNodesRow(unicName, note, bodyType, bodySize, space, style, type, paramList);
+			return map.Nodes.AddNodesRow(uniqueName, note, bodyType, bodySize, space, style, type, paramList);
         }
 
         #endregion Copy/Paste Nodes

@@ -11,7 +11,7 @@ namespace Welralix.Cyleza.Model
 		{
 			using (FileStream stream = File.OpenRead(fromPath))
 			{
-				Unzip((Stream)stream, toPath);
+				Unzip(stream, toPath);
 			}
 		}
 
