@@ -109,8 +109,8 @@ namespace Welralix.Cyleza.Model
 
         /// <summary>
         /// Display names of the system nodes. CheckSystemNode writes them back on every
-        /// construction, so a loaded file cannot keep other names for these ids. This one must stay
-        /// equal to the "?" literal that ChangeLinkType uses for a blank type name.
+        /// construction, so a loaded file cannot keep other names for these ids. ChangeLinkType
+        /// also gives this name for a blank type name.
         /// </summary>
         private const String EmptyLinkType = "?";
 
@@ -879,7 +879,7 @@ namespace Welralix.Cyleza.Model
         {
             // A blank name maps to the empty link type. An unknown name creates a new link type,
             // which gets no colour, unlike node types. The link id must exist.
-            if (typeName == String.Empty) typeName = "?";
+            if (typeName == String.Empty) typeName = EmptyLinkType;
             MapData.NodesRow typeRow = GetNodeByNameAndSpaceId(typeName, LinkTypeSpaceId);
             if (typeRow == null) typeRow = AddLinkType(typeName);
             map.Links.FindById(id).Type = typeRow.Id;

@@ -82,7 +82,7 @@ namespace Welralix.Cyleza.Model
 			byte[] buffer = new byte[4096];
 			source.Seek(0L, SeekOrigin.Begin);
 			int read;
-			while ((read = source.Read(buffer, 0, 4096)) > 0)
+			while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
 				target.Write(buffer, 0, read);
 		}
 	}

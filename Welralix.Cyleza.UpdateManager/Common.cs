@@ -20,7 +20,7 @@ namespace Welralix.Cyleza.UpdateManager
                 source.Seek(0, SeekOrigin.Begin);
             } catch { }
             int copied;
-            while ((copied = source.Read(buff, 0, 4096)) > 0) target.Write(buff, 0, copied);
+            while ((copied = source.Read(buff, 0, buff.Length)) > 0) target.Write(buff, 0, copied);
         }
     }
 }

@@ -210,7 +210,7 @@ namespace Welralix.Cyleza.Model.Converters
 			}
 			else
 			{
-				if (parentNode == null || parentNode.Id == "$MAIN")
+				if (parentNode == null || parentNode.Id == Map.MainNodeId)
 				{
 					if (node.Attributes["BACKGROUND_COLOR"] != null)
 					{
@@ -218,7 +218,7 @@ namespace Welralix.Cyleza.Model.Converters
 					}
 					else color = Style.GetRandomColor().ToString();
 				}
-				else if (mapNode.Id != "$MAIN") color = parentNode.NodeStyle.FillColor;
+				else if (mapNode.Id != Map.MainNodeId) color = parentNode.NodeStyle.FillColor;
 			}
 			if (!string.IsNullOrEmpty(color)) map.ChangeNodeFillColor(mapNode.Id, color);
 		}
@@ -243,7 +243,7 @@ namespace Welralix.Cyleza.Model.Converters
 			MapData.NodesRow mapNode;
 			if (parentName == "map")
 			{
-				mapNode = map.GetNodeById("$MAIN");
+				mapNode = map.GetNodeById(Map.MainNodeId);
 				map.ChangeNodeName(mapNode.Id, nodeText);
 			}
 			else if (string.IsNullOrEmpty(nodeText)) mapNode = map.AddNode();

@@ -34,14 +34,14 @@ namespace Welralix.Cyleza.Model.Styles
 			List<string> addedIds = new List<string>();
 
 			//Select all groups
-			Filter filter = new Filter(null, null, new FilterItem("$ICON_GROUP"), new FilterItem("$SYSTEM_SPACE"), null);
+			Filter filter = new Filter(null, null, new FilterItem(Map.IconGroupTypeId), new FilterItem(Map.SystemSpaceId), null);
 			ResultSet groupSet = map.GetResultSetByFilter(filter);
 			foreach (MapData.NodesRow group in groupSet.Nodes)
 			{
 				IconGroup iconGroup = new IconGroup(group.Name, group.Id);
 
 				//Select all icons that are linked to this group
-				filter = new Filter(new Selection(group.Id), null, null, new FilterItem("$SYSTEM_SPACE"), null);
+				filter = new Filter(new Selection(group.Id), null, null, new FilterItem(Map.SystemSpaceId), null);
 				ResultSet iconSet = map.GetResultSetByFilter(filter);
 				foreach (MapData.NodesRow iconNode in iconSet.Nodes)
 				{
